@@ -37,6 +37,7 @@ namespace DomainStatistics
         private Button btnExport;
         private string accessKey;
         private string secretAccessKey;
+        private string connectionCheckAddress = "http://clients3.google.com/generate_204";
         private AmazonS3Client client;
 
         /// <summary>
@@ -166,8 +167,8 @@ namespace DomainStatistics
             //Read the configuration values.
             using (XmlReader reader = XmlReader.Create("DomainStatistics.config"))
             {
-                // ReadToFollowing reads forward only, so accessKey must come before
-                // secretAccessKey in the file. If an element is missing, its field stays null.
+                // ReadToFollowing reads forward only, so the elements must come in this order in
+                // the file. If an element is missing, its field keeps its default.
                 if (reader.ReadToFollowing("accessKey"))
                 {
                     accessKey = reader.ReadElementContentAsString();
@@ -180,6 +181,11 @@ namespace DomainStatistics
                 {
                     secretAccessKey = reader.ReadElementContentAsString();
                     SymmIOS.Decrypt(secretAccessKey, Constants.IOSEXCHANGE, ref secretAccessKey);
+                }
+
+                if (reader.ReadToFollowing("connectionCheckAddress"))
+                {
+                    connectionCheckAddress = reader.ReadElementContentAsString();
                 }
                 
                 reader.Close();
@@ -297,7 +303,13 @@ namespace DomainStatistics
         private void frmDomainStatistics_Resize(object sender, EventArgs e)
         {
             // Only the outer panel is re-centred. Because it has a fixed size, its children keep
-            // their positions relative to it.
+            // their positions relative to it. Auto-scaling in InitializeComponent raises Resize
+            // before pnlMain exists.
+            if (pnlMain == null)
+            {
+                return;
+            }
+
             pnlMain.Location = new Point((ClientRectangle.Width - pnlMain.Width) / 2, (ClientRectangle.Height - pnlMain.Height) / 2);
         }        
 
@@ -349,7 +361,7 @@ namespace DomainStatistics
                     client.Proxy = null; // Disable proxy to avoid the unnecessary delay
                     // Opening the stream is enough to prove the host is reachable; the body is
                     // never read.
-                    using (client.OpenRead("http://clients3.google.com/generate_204"))
+                    using (client.OpenRead(connectionCheckAddress))
                     {
                         return true;
                     }
