@@ -421,10 +421,9 @@ namespace DomainStatistics
 
                 string domain = GetDomain(txtEnterDomain.Text);
                 S3DirectoryInfo s3DirectoryInfo = new S3DirectoryInfo(client, myBucket.BucketName);
-                // The domain is used as a regex without escaping, so its dots match any character.
-                // The \b stops "@abc.co" from matching inside "@abc.com" but still lets it match
-                // "@abc.co.uk".
-                string regexPattern = domain + @"\b";
+                // The domain is escaped, so its dots match only dots. The \b stops "@abc.co" from
+                // matching inside "@abc.com" but still lets it match "@abc.co.uk".
+                string regexPattern = Regex.Escape(domain) + @"\b";
 
                 List<string> emails = s3DirectoryInfo.GetDirectories("*", SearchOption.TopDirectoryOnly)
                 .Where(x => Regex.IsMatch(x.Name, regexPattern))

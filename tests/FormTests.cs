@@ -28,7 +28,7 @@ public class FormTests : IDisposable
             foreach (string key in new[] { "alice@abc.com/", "alice@abc.com/Emails/1.eml", "alice@abc.com/Emails/2.eml",
                 "alice@abc.com/Emails/old/3.eml", "alice@abc.com/MyFolder/a.txt", "alice@abc.com/MyFolder/sub/b.txt",
                 "bob@abc.com/", "bob@abc.com/Emails/1.eml", "dave@abc.co.uk/", "dave@abc.co.uk/MyFolder/x.txt",
-                "erin@xyz.org/", "erin@xyz.org/Emails/1.eml" })
+                "erin@xyz.org/", "erin@xyz.org/Emails/1.eml", "gina@abcxcom.net/" })
             {
                 web.UploadString(Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3") + "/quatefeneu/" + key, "PUT", "");
             }
@@ -136,6 +136,9 @@ public class FormTests : IDisposable
 
         Search("@ABC.co");
         Assert.Equal(new[] { "1,dave@abc.co.uk,0,1" }, Rows());
+
+        Search("abc.com[");
+        Assert.Empty(Rows());
     }
 
     [Fact]
