@@ -208,7 +208,7 @@ namespace DomainStatistics
             pnlMain.Location = new Point((formWidth - pnlMain.Width) / 2, (formHeight - pnlMain.Height) / 2);
 
             //lblStatus and progressBar
-            lblStatus.Location = new Point((pnlMain.Width - lblStatus.Width) / 2, Top + 25);
+            lblStatus.Location = new Point((pnlMain.Width - lblStatus.Width) / 2, 25);
             // Leaves 265 pixels of the panel width for the percentage label beside the bar.
             progressBar.Size = new Size(pnlMain.Width - 265, 30);
             lblProgressPercent = new Label
@@ -248,10 +248,10 @@ namespace DomainStatistics
             dgvResults.Location = new Point((pnlMain.Width - dgvResults.Width) / 2, lblEmailsMatched.Bottom + 10);
 
             //lblProgressPercent and progressBar
-            lblProgressPercent.Location = new Point(dgvResults.Left, Top + 15);
+            lblProgressPercent.Location = new Point(dgvResults.Left, 15);
             // The bar starts 40 pixels left of the percent label's right edge. The label is still
             // empty here, so its width is the AutoSize width for no text.
-            progressBar.Location = new Point(lblProgressPercent.Right - 40, Top + 10);            
+            progressBar.Location = new Point(lblProgressPercent.Right - 40, 10);            
             
             //btnExport
             btnExport.Size = new Size(140, 28);
@@ -399,7 +399,7 @@ namespace DomainStatistics
             lblStatus.Visible = true;
             btnGo.UseWaitCursor = true;
             btnGo.Cursor = Cursors.Hand;
-            lblStatus.Location = new Point((pnlMain.Width - lblStatus.Width) / 2, Top + 25);
+            lblStatus.Location = new Point((pnlMain.Width - lblStatus.Width) / 2, 25);
             Update();
 
             // The client is created once and reused on later searches, so any change to the keys

@@ -105,12 +105,17 @@ public class FormTests : IDisposable
     public void SearchListsMatchingFoldersWithTheirFileCounts()
     {
         Open();
+        form.Top = 300;
         Search("abc.com");
 
         Assert.Equal(new[] { "1,alice@abc.com,2,2", "2,bob@abc.com,1,0" }, Rows());
         Assert.Equal("Number of Emails Matched with '@abc.com' : 2", Get<Label>("lblEmailsMatched").Text);
         Assert.Equal(100, Get<ProgressBar>("progressBar").Value);
         Assert.Empty(messages);
+        // The status label and the bar sit above the domain box wherever the form is on the screen.
+        int boxTop = Get<Panel>("pnlDomain").Top + Get<Panel>("pnlDomainControls").Top + Get<TextBox>("txtEnterDomain").Top;
+        Assert.True(Get<Label>("lblStatus").Bottom <= boxTop);
+        Assert.True(Get<ProgressBar>("progressBar").Bottom <= boxTop);
     }
 
     [Fact]
