@@ -12,6 +12,7 @@ using System.Windows.Forms;
 using System.Xml;
 
 using Amazon;
+using Amazon.Runtime;
 using Amazon.S3;
 using Amazon.S3.IO;
 using Amazon.S3.Model;
@@ -345,7 +346,18 @@ namespace DomainStatistics
             // Paints the cleared grid and label before the long S3 listing begins.
             Update();
 
-            ConnectToAmazonAndFetchData();
+            try
+            {
+                ConnectToAmazonAndFetchData();
+            }
+            catch (AmazonServiceException)
+            {
+                // Network failures reach here too, wrapped by the SDK.
+                lblStatus.Visible = false;
+                btnGo.UseWaitCursor = false;
+                btnGo.Cursor = Cursors.Default;
+                MessageBox.Show("Unable to fetch data. Please try again.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
 
         private bool CheckForInternetConnection()

@@ -63,7 +63,7 @@ public class FormTests : IDisposable
         probe.Start();
         string address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
         probe.Stop();
-        Open(address);
+        Open("connectionCheckAddress", address);
 
         Assert.Equal("Not Connected to Internet", Get<Label>("lblInternetStatus").Text);
         Search("abc.com");
@@ -116,6 +116,18 @@ public class FormTests : IDisposable
         int boxTop = Get<Panel>("pnlDomain").Top + Get<Panel>("pnlDomainControls").Top + Get<TextBox>("txtEnterDomain").Top;
         Assert.True(Get<Label>("lblStatus").Bottom <= boxTop);
         Assert.True(Get<ProgressBar>("progressBar").Bottom <= boxTop);
+    }
+
+    [Fact]
+    public void SearchRefusedByS3SaysSoAndStopsWaiting()
+    {
+        // The access key WRONGKEY, encrypted as the config's keys are.
+        Open("accessKey", "U2FsdGVkX1/hqeN+fcQvkR+AMJ/QhEtUDHuIoowlT4A=");
+        Search("abc.com");
+
+        Assert.Equal(new[] { "Unable to fetch data. Please try again." }, messages);
+        Assert.False(Get<Label>("lblStatus").Visible);
+        Assert.Empty(Rows());
     }
 
     [Fact]
@@ -178,15 +190,15 @@ public class FormTests : IDisposable
         }, File.ReadAllLines(fileName + ".csv"));
     }
 
-    // Opens the form from the shipped config, or from a copy of it that names another address to check.
-    private void Open(string connectionCheckAddress = null)
+    // Opens the form from the shipped config, or from a copy of it with one element's value replaced.
+    private void Open(string element = null, string value = null)
     {
         string directory = Environment.CurrentDirectory;
-        if (connectionCheckAddress != null)
+        if (element != null)
         {
             string config = File.ReadAllText("DomainStatistics.config");
             Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-            File.WriteAllText("DomainStatistics.config", Regex.Replace(config, "(?<=<connectionCheckAddress>)[^<]*", connectionCheckAddress));
+            File.WriteAllText("DomainStatistics.config", Regex.Replace(config, "(?<=<" + element + ">)[^<]*", value));
         }
 
         form = new frmDomainStatistics();
