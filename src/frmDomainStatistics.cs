@@ -421,11 +421,9 @@ namespace DomainStatistics
                 client = new AmazonS3Client(accessKey, secretAccessKey, RegionEndpoint.EUWest1);
             }
 
-            // First() throws when no bucket has this name, which means the null check below never
-            // sees null.
             S3Bucket myBucket = client.ListBuckets().Buckets
                 .Where(m => m.BucketName.Equals("quatefeneu", StringComparison.InvariantCultureIgnoreCase))
-                .First();
+                .FirstOrDefault();
 
             if (myBucket != null)
             {
@@ -481,6 +479,9 @@ namespace DomainStatistics
                 }
                 else
                 {
+                    lblStatus.Visible = false;
+                    btnGo.UseWaitCursor = false;
+                    btnGo.Cursor = Cursors.Default;
                     lblEmailsMatched.Text = "Number of Emails Matched with '" + domain + "' : 0" ;
                     lblEmailsMatched.Location = new Point((pnlMain.Width - lblEmailsMatched.Width) / 2, pnlDomain.Bottom + 30);
                     MessageBox.Show("No Emails matched with '" + domain + "'", "Domain Statistics", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -582,9 +583,7 @@ namespace DomainStatistics
                     {
                         string fileName = dialog.FileName;
 
-                        // This checks for ".csv" anywhere in the name, not only at the end, so
-                        // "a.csv.txt" keeps its name.
-                        if (!fileName.Contains(".csv"))
+                        if (!fileName.EndsWith(".csv"))
                         {
                             fileName = fileName + ".csv";
                         }
