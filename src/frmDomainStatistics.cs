@@ -455,26 +455,26 @@ namespace DomainStatistics
                     lblEmailsMatched.Text = "Number of Emails Matched with '" + domain + "' : " + emails.Count().ToString();
                     lblEmailsMatched.Location = new Point((pnlMain.Width - lblEmailsMatched.Width) / 2, pnlDomain.Bottom + 30);
 
-                    double x = 1;
+                    double rowNumber = 1;
 
                     foreach (string item in emails)
                     {
                         // The backslash separator builds "user\Emails". S3DirectoryInfo treats
                         // this as a folder path inside the key.
-                        IEnumerable<S3FileInfo> files1 = new S3DirectoryInfo(client, myBucket.BucketName, item + "\\" + "Emails").GetFiles("*", SearchOption.TopDirectoryOnly);
-                        IEnumerable<S3FileInfo> files2 = new S3DirectoryInfo(client, myBucket.BucketName, item + "\\" + "MyFolder").GetFiles("*", SearchOption.AllDirectories);
+                        IEnumerable<S3FileInfo> emailsFiles = new S3DirectoryInfo(client, myBucket.BucketName, item + "\\" + "Emails").GetFiles("*", SearchOption.TopDirectoryOnly);
+                        IEnumerable<S3FileInfo> myFolderFiles = new S3DirectoryInfo(client, myBucket.BucketName, item + "\\" + "MyFolder").GetFiles("*", SearchOption.AllDirectories);
 
                         // Both file lists are enumerated here by Count(). Each call lists objects
                         // from S3 again for that user.
-                        dgvResults.Rows.Add(new object[] { Convert.ToInt16(x).ToString(), item, files1.Count(), files2.Count() });
-                        // x counts from 1, so the last item gives exactly 100. For example, 3 of 8
-                        // gives 37.5, which Convert rounds to 38.
-                        int percent = Convert.ToInt16((x / emailCount) * 100);
+                        dgvResults.Rows.Add(new object[] { Convert.ToInt16(rowNumber).ToString(), item, emailsFiles.Count(), myFolderFiles.Count() });
+                        // rowNumber counts from 1, so the last item gives exactly 100. For example,
+                        // 3 of 8 gives 37.5, which Convert rounds to 38.
+                        int percent = Convert.ToInt16((rowNumber / emailCount) * 100);
                         progressBar.Value = percent;
                         lblProgressPercent.Text = percent.ToString() + "%";
                         Update();
 
-                        x++;
+                        rowNumber++;
                     }
                 }
                 else
