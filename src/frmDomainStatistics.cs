@@ -370,7 +370,7 @@ namespace DomainStatistics
                 {
                     // A null proxy skips proxy auto-detection, which would otherwise add a delay
                     // to every check.
-                    client.Proxy = null; // Disable proxy to avoid the unnecessary delay
+                    client.Proxy = null;
                     // Opening the stream is enough to prove the host is reachable; the body is
                     // never read.
                     using (client.OpenRead(connectionCheckAddress))
@@ -427,7 +427,7 @@ namespace DomainStatistics
 
             if (myBucket != null)
             {
-                Console.WriteLine((string)client.GetBucketLocation(myBucket.BucketName).Location);
+                Console.WriteLine(client.GetBucketLocation(myBucket.BucketName).Location);
 
                 string domain = GetDomain(txtEnterDomain.Text);
                 S3DirectoryInfo s3DirectoryInfo = new S3DirectoryInfo(client, myBucket.BucketName);
@@ -441,7 +441,7 @@ namespace DomainStatistics
 
                 // Zero matches goes to the else branch, so the percentage division below never
                 // divides by zero.
-                int emailCount = Convert.ToInt32(emails.Count());
+                int emailCount = emails.Count();
 
                 if (emailCount >= 1)
                 {
